@@ -710,4 +710,21 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
         }
     }
 
+    /// <summary>
+    /// The visit's doctors as HTML, one checkbox per distinct doctor whose value is the doctor's
+    /// code, ticked when the code is docode or one of the comma-separated seldoctors.
+    /// </summary>
+    public static StringBuilder BindDoctor(string vscslno, string ptno, string docode, string seldoctors)
+    {
+        StringBuilder sb_Doctor = new StringBuilder();
+        DataTable dt_Doc = new DataView(new OPBillBLL().GetdoctorList(vscslno)).ToTable(true, "do_code", "doc_name");
+        List<string> lstSelected = new List<string>(seldoctors.Split(','));
+        for (int i = 0; i <= dt_Doc.Rows.Count - 1; i++)
+        {
+            string strCode = dt_Doc.Rows[i]["do_code"].ToString();
+            string strChecked = (strCode == docode || lstSelected.Contains(strCode)) ? " checked='checked'" : "";
+            sb_Doctor.AppendLine("<label class='DocDiv'><input type='checkbox' class='DocChk' value='" + HttpUtility.HtmlEncode(strCode) + "'" + strChecked + " />" + HttpUtility.HtmlEncode(dt_Doc.Rows[i]["doc_name"].ToString()) + "</label>");
+        }
+        return sb_Doctor;
+    }
 }
