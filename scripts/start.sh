@@ -23,7 +23,7 @@ su postgres -c "psql -qtA" <<'SQL'
 select 'create role opbill login password ''opbill''' where not exists (select 1 from pg_roles where rolname = 'opbill')\gexec
 select 'create database opbill owner opbill' where not exists (select 1 from pg_database where datname = 'opbill')\gexec
 SQL
-PGPASSWORD=opbill psql -q -h 127.0.0.1 -U opbill opbill -f sql/schema.sql
+PGPASSWORD=opbill PGOPTIONS="-c client_min_messages=warning" psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -U opbill opbill -f sql/schema.sql
 
 pkill -f "fastcgi-mono-server4.exe" || true
 nginx -p "$root/" -c nginx.conf -s stop 2>/dev/null || true

@@ -23,7 +23,7 @@ def session(user=None):
     return opener
 
 
-def get_patient(self.user, ptno, visitslno="", callfrom=""):
+def get_patient(opener, ptno, visitslno="", callfrom=""):
     body = {"paramData": {"ptno": ptno, "hocode": "H1", "visitslno": visitslno, "callfrom": callfrom, "SelDoctors": "", "docode": ""}}
     request = urllib.request.Request(SITE + "/src/consolidatebill.aspx/GetPatient", json.dumps(body).encode(),
                                      {"Content-Type": "application/json; charset=utf-8"})
