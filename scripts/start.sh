@@ -6,10 +6,10 @@ root=$(cd "$(dirname "$0")/.." && pwd)
 cd "$root"
 
 need=""
-command -v mono >/dev/null || need="$need mono-devel"
+command -v mcs >/dev/null || need="$need mono-devel"
 command -v fastcgi-mono-server4 >/dev/null || need="$need mono-fastcgi-server4"
 command -v nginx >/dev/null || need="$need nginx-light"
-command -v pg_ctlcluster >/dev/null && [ -d /usr/lib/postgresql/15 ] || need="$need postgresql-15"
+[ -x /usr/lib/postgresql/15/bin/postgres ] || need="$need postgresql-15"
 if [ -n "$need" ]; then
   apt-get update -q
   DEBIAN_FRONTEND=noninteractive apt-get install -y -q --no-install-recommends $need
