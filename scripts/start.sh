@@ -27,6 +27,7 @@ PGPASSWORD=opbill PGOPTIONS="-c client_min_messages=warning" psql -q -v ON_ERROR
 
 pkill -f "fastcgi-mono-server4.exe" || true
 nginx -p "$root/" -c nginx.conf -s stop 2>/dev/null || true
+sleep 1
 nohup fastcgi-mono-server4 /applications=/:"$root" /socket=tcp:127.0.0.1:9000 >/tmp/opbill-mono.log 2>&1 &
 nginx -p "$root/" -c nginx.conf
 for i in $(seq 60); do
