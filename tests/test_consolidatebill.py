@@ -11,8 +11,8 @@ SITE = os.environ.get("SITE", "http://127.0.0.1:8080")
 HERE = os.path.dirname(os.path.abspath(__file__))
 
 
-def sql(text):
-    return subprocess.run(["psql", "-qtA", "-h", "127.0.0.1", "-U", "opbill", "opbill", "-c", text],
+def sql(*args):
+    return subprocess.run(["psql", "-qtA", "-h", "127.0.0.1", "-U", "opbill", "opbill"] + list(args),
                           env=dict(os.environ, PGPASSWORD="opbill"), check=True, capture_output=True, text=True).stdout
 
 
@@ -33,8 +33,7 @@ def get_patient(opener, ptno, visitslno="", callfrom=""):
 class ConsolidateBillTest(unittest.TestCase):
     @classmethod
     def setUpClass(cls):
-        subprocess.run(["psql", "-q", "-h", "127.0.0.1", "-U", "opbill", "opbill", "-f", os.path.join(HERE, "fixtures.sql")],
-                       env=dict(os.environ, PGPASSWORD="opbill"), check=True)
+        sql("-f", os.path.join(HERE, "fixtures.sql"))
         # One signed-in user for every test but the lock's: another session would find the visits held.
         cls.user = session("U1")
 
@@ -49,7 +48,7 @@ class ConsolidateBillTest(unittest.TestCase):
         self.assertIn("MRI Brain", d["pendlist"])
         self.assertEqual(("", "N", "True", "V11"), (d["msg"], d["OPC_VISITCOMPLETION"], d["successpend"], d["lastvscslno"]))
         self.assertEqual("http://img.test/PatientPhoto/p1.jpg", d["photo"])
-        self.assertEqual("Y|U1|127.0.0.1", sql("select opc_visitcompletion, closed_us_code, opc_machine from consultations where vsc_slno = 'V12' and do_code = 'D1'").strip())
+        self.assertEqual("Y|U1|127.0.0.1", sql("-c", "select opc_visitcompletion, closed_us_code, opc_machine from consultations where vsc_slno = 'V12' and do_code = 'D1'").strip())
 
     def test_page_carries_the_fields_that_the_script_fills(self):
         page = self.user.open(SITE + "/src/consolidatebill.aspx").read().decode()
@@ -94,7 +93,7 @@ class ConsolidateBillTest(unittest.TestCase):
         self.assertEqual("Y", d["OPC_VISITCOMPLETION"])
         self.assertEqual("Cannot generate.User Asha started preparation of OP Consolidate bill.Machine : 127.0.0.1", d["msg"])
         self.assertEqual("N", get_patient(a, "P9")["OPC_VISITCOMPLETION"])
-        self.assertEqual("Y|U1", sql("select opc_visitcompletion, closed_us_code from consultations where vsc_slno = 'V91'").strip())
+        self.assertEqual("Y|U1", sql("-c", "select opc_visitcompletion, closed_us_code from consultations where vsc_slno = 'V91'").strip())
 
     def test_failure_answers_null_and_is_logged(self):
         log = os.path.join(HERE, "..", "App_Data", "ErrorLog.txt")
