@@ -388,10 +388,10 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                             // Session["UserCode"] must be set. A missing value throws inside the
                             // try, and the call returns null.
                             objOPBillUpd.CLOSED_US_CODE = HttpContext.Current.Session["UserCode"].ToString();
-                            // GetSessionDetails must return at least one row. The SID is read from
-                            // row 0.
+                            // GetSessionDetails must return at least one row. The SID and serial are
+                            // read from row 0.
                             objOPBillUpd.opn_orasid = dt_sess.Rows[0]["SID"].ToString();
-                            objOPBillUpd.opn_oraSERIAL = dt_sess.Rows[0]["SID"].ToString();
+                            objOPBillUpd.opn_oraSERIAL = dt_sess.Rows[0]["SERIAL"].ToString();
                             objOPBillUpd.DO_CODE = "'" + dt_Machwn.Rows[0]["do_code"].ToString() + "'";
                             objOPBillUpd.VSC_SLNOUNIQ = dt_bill.Rows[0]["VSC_SLNO"].ToString();
                             objOPBillUpd.Vsc_Websessionid = HttpContext.Current.Session.SessionID;
@@ -535,7 +535,7 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                         {
                             strtopupcust = dtdata.Rows[0]["CUC_NAME"].ToString();
                             strtopupcustcode = dtdata.Rows[0]["CU_CODE"].ToString();
-                            strtopupinsslno = dt_bill.Rows[0]["PTC_COPAYDED_INSSLNO"].ToString();
+                            strtopupinsslno = dt_visdisc.Rows[0]["PTC_COPAYDED_INSSLNO"].ToString();
                         }
                     }
                     // From here the patient, insurance and scheme fields come from the selected
@@ -653,7 +653,7 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                             objOPBillUpd.OPC_OSUSER = Environment.UserName;
                             objOPBillUpd.CLOSED_US_CODE = HttpContext.Current.Session["UserCode"].ToString();
                             objOPBillUpd.opn_orasid = dt_sess.Rows[0]["SID"].ToString();
-                            objOPBillUpd.opn_oraSERIAL = "";
+                            objOPBillUpd.opn_oraSERIAL = dt_sess.Rows[0]["SERIAL"].ToString();
                             objOPBillUpd.DO_CODE = "'" + dt_Machwn.Rows[0]["do_code"].ToString() + "'";
                             objOPBillUpd.VSC_SLNOUNIQ = dt_visdisc.Rows[0]["VSC_SLNO"].ToString();
                             objOPBillUpd.Vsc_Websessionid = HttpContext.Current.Session.SessionID;

@@ -48,7 +48,7 @@ class ConsolidateBillTest(unittest.TestCase):
         self.assertIn("MRI Brain", d["pendlist"])
         self.assertEqual(("", "N", "True", "V11"), (d["msg"], d["OPC_VISITCOMPLETION"], d["successpend"], d["lastvscslno"]))
         self.assertEqual("http://img.test/PatientPhoto/p1.jpg", d["photo"])
-        self.assertEqual("Y|U1|127.0.0.1", sql("-c", "select opc_visitcompletion, closed_us_code, opc_machine from consultations where vsc_slno = 'V12' and do_code = 'D1'").strip())
+        self.assertEqual("Y|U1|127.0.0.1|t", sql("-c", "select opc_visitcompletion, closed_us_code, opc_machine, opn_oraserial not in ('', opn_orasid) from consultations where vsc_slno = 'V12' and do_code = 'D1'").strip())
 
     def test_page_carries_the_fields_that_the_script_fills(self):
         page = self.user.open(SITE + "/src/consolidatebill.aspx").read().decode()
@@ -63,6 +63,7 @@ class ConsolidateBillTest(unittest.TestCase):
         self.assertIn("Mehta", d["doclist"])
         self.assertNotIn("Rao", d["doclist"])
         self.assertEqual("False", d["successpend"])
+        self.assertEqual("t", sql("-c", "select opn_oraserial not in ('', opn_orasid) from consultations where vsc_slno = 'V11'").strip())
         self.assertEqual("", get_patient(self.user, "P1", "V11", "OTHER")["lastvscslno"])
         # P2's visits are three days apart.
         self.assertEqual("", get_patient(self.user, "P2", "V21", "PLIST")["lastvscslno"])

@@ -88,7 +88,7 @@ namespace Cylaza.Sysatro.CAS.Core
 
         public DataTable GetSessionDetails()
         {
-            return db.GetDataTable("select pg_backend_pid() as sid");
+            return db.GetDataTable("select pid as sid, (extract(epoch from backend_start) * 1000000)::bigint as serial from pg_stat_activity where pid = pg_backend_pid()");
         }
 
         public DataTable FillApprvlpenddetails(string ptno, string docode, string vscslno)
