@@ -47,7 +47,6 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
         List<OPBillDto> objClosearr = new List<OPBillDto>();
         string _visCompletion = "";
         string _visMesg = "";
-        int visitcount = 0;
         GenFunction GenFunc = new GenFunction();
         DataRow dr;
         DataTable dt_bill = new DataTable();
@@ -83,11 +82,10 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
             // All later lookups use the converted patient number, not the raw "ptno" value that
             // was posted.
             string pd = objPatientBLL.PatientNumberConvert(paramData["ptno"]);
-            string sqlDeath = "";
             string strDeath = "0";
             // The death check returns "0" for a living patient. Any other value, including an
             // empty string, refuses the patient before anything else is read.
-            sqlDeath = objRegBLL.CheckDeathOfPatient(pd, 24);
+            string sqlDeath = objRegBLL.CheckDeathOfPatient(pd, 24);
             if (sqlDeath != strDeath)
             {
                 diclist.Add("ptno", "0");
@@ -117,8 +115,7 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
             }
             #endregion
             #region Getting Patient Details In Patien In indent Out
-            string PAdm = "";
-            PAdm = new RegistrationBLL().CheckPatientAdmittedStatus(pd);
+            string PAdm = new RegistrationBLL().CheckPatientAdmittedStatus(pd);
             // Every status except exactly "N" is reported as admitted, including an empty status.
             if (PAdm != "N")
             {
@@ -171,7 +168,7 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                 // Latest-visit path: no visit was requested, so row 0 supplies every detail.
                 if (paramData["visitslno"] == "")
                 {
-                    diclist.Add("ptno", pd.ToString());
+                    diclist.Add("ptno", pd);
                     if (dt_bill.Rows[0]["PtPhoto"].ToString() != "")
                     {
                         // The photo URL is the configured web image path plus /PatientPhoto/ plus
@@ -196,8 +193,7 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                     // but no co-pay row, it is added as null.
                     if (dt_bill.Rows[0]["INS_SLNO"].ToString() != "")
                     {
-                        DataTable dtbacno = new DataTable();
-                        dtbacno = obj_opbill.GetRPCoPayDeductPercg(dt_bill.Rows[0]["INS_SLNO"].ToString());
+                        DataTable dtbacno = obj_opbill.GetRPCoPayDeductPercg(dt_bill.Rows[0]["INS_SLNO"].ToString());
                         if (dtbacno.Rows.Count > 0)
                         {
                             strbasedon = dtbacno.Rows[0]["Op_Coperbasedon"].ToString();
@@ -379,8 +375,7 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                             // client's IP, OS user, session user code and web session id.
                             diclist.Add("msg", "");
                             diclist.Add("OPC_VISITCOMPLETION", "N");
-                            DataTable dt_sess = new DataTable();
-                            dt_sess = obj_opbill.GetSessionDetails();
+                            DataTable dt_sess = obj_opbill.GetSessionDetails();
                             var objOPBillUpd = new OPBillDto();
                             objOPBillUpd.opc_visitcompletion = "Y";
                             objOPBillUpd.OPC_MACHINE = GenFunc.GetClientIPAddress();
@@ -433,7 +428,6 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                 }
                 else
                 {
-                    dt_visdisc = new DataTable();
                     // Clone copies only the schema, so the matching rows are copied in one at a
                     // time below.
                     dt_visdisc = dt_bill.Clone();
@@ -494,7 +488,7 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                                 }
                                 // The requested visit, not row 0, is marked VDateActive here, and
                                 // every row carries data-visitno.
-                                if (dt_bill.Rows[i]["VSC_SLNO"].ToString() == paramData["visitslno"].ToString())
+                                if (dt_bill.Rows[i]["VSC_SLNO"].ToString() == paramData["visitslno"])
                                 {
                                     sb_Visit.AppendLine(" <div class='VDateDiv VDateActive' data-visitno='" + HttpUtility.HtmlEncode(dt_bill.Rows[i]["VSC_SLNO"].ToString()) + "' >  <input type='hidden' value ='" + HttpUtility.HtmlEncode(dt_bill.Rows[i]["VSC_SLNO"].ToString()) + "' id ='" + HttpUtility.HtmlEncode(dt_bill.Rows[i]["VSC_SLNO"].ToString()) + "' /><input type='hidden' value ='" + HttpUtility.HtmlEncode(Convert.ToString(dt_bill.Rows[i]["VSD_DATE"])) + "' id ='" + HttpUtility.HtmlEncode(Convert.ToString(dt_bill.Rows[i]["VSD_DATE"])) + "' /><span class='DateCss'>");
                                     sb_Visit.AppendLine(HttpUtility.HtmlEncode(dt_bill.Rows[i]["dat"].ToString()) + "</span><span class='DayCss'>");
@@ -540,7 +534,7 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                     }
                     // From here the patient, insurance and scheme fields come from the selected
                     // visit's row, not from row 0.
-                    diclist.Add("ptno", pd.ToString());
+                    diclist.Add("ptno", pd);
                     diclist.Add("name", dt_visdisc.Rows[0]["PTC_NAME"].ToString());
                     diclist.Add("gender", dt_visdisc.Rows[0]["PTC_SEX"].ToString());
                     diclist.Add("age", dt_visdisc.Rows[0]["AgeGender"].ToString());
@@ -552,8 +546,7 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                     diclist.Add("mlc", dt_visdisc.Rows[0]["ptc_mlc"].ToString());
                     if (dt_visdisc.Rows[0]["INS_SLNO"].ToString() != "")
                     {
-                        DataTable dtbacno = new DataTable();
-                        dtbacno = obj_opbill.GetRPCoPayDeductPercg(dt_visdisc.Rows[0]["INS_SLNO"].ToString());
+                        DataTable dtbacno = obj_opbill.GetRPCoPayDeductPercg(dt_visdisc.Rows[0]["INS_SLNO"].ToString());
                         if (dtbacno.Rows.Count > 0)
                         {
                             strbacsslno = dtbacno.Rows[0]["Op_Coperbasedon"].ToString();
@@ -645,8 +638,7 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                         {
                             diclist.Add("msg", "");
                             diclist.Add("OPC_VISITCOMPLETION", "N");
-                            DataTable dt_sess = new DataTable();
-                            dt_sess = obj_opbill.GetSessionDetails();
+                            DataTable dt_sess = obj_opbill.GetSessionDetails();
                             var objOPBillUpd = new OPBillDto();
                             objOPBillUpd.opc_visitcompletion = "Y";
                             objOPBillUpd.OPC_MACHINE = GenFunc.GetClientIPAddress();
