@@ -51,7 +51,7 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
         DataRow dr;
         DataTable dt_bill = new DataTable();
         string strbasedon = null;
-        string strbacsslno = null;
+        string strvisitbasedon = null;
         SettingsBLL _BLLhospital = new SettingsBLL();
         HospitalSettingsDto hospitalSettingsDto = new HospitalSettingsDto();
         DateTime dtfinincolfrom = new DateTime();
@@ -193,10 +193,10 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                     // but no co-pay row, it is added as null.
                     if (dt_bill.Rows[0]["INS_SLNO"].ToString() != "")
                     {
-                        DataTable dtbacno = obj_opbill.GetRPCoPayDeductPercg(dt_bill.Rows[0]["INS_SLNO"].ToString());
-                        if (dtbacno.Rows.Count > 0)
+                        DataTable dtcopay = obj_opbill.GetRPCoPayDeductPercg(dt_bill.Rows[0]["INS_SLNO"].ToString());
+                        if (dtcopay.Rows.Count > 0)
                         {
-                            strbasedon = dtbacno.Rows[0]["Op_Coperbasedon"].ToString();
+                            strbasedon = dtcopay.Rows[0]["Op_Coperbasedon"].ToString();
                         }
                         diclist.Add("basedon", strbasedon);
                     }
@@ -275,13 +275,13 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                                 // of row i-1 minus the date of row i. For example, row 0 on 11/05
                                 // and row 1 on 10/05 give 1, which means the previous visit was
                                 // the day before.
-                                long difff = DateAndTime.DateDiff(DateInterval.Day, dtFrom, dtTo, Microsoft.VisualBasic.FirstDayOfWeek.Sunday, FirstWeekOfYear.Jan1);
+                                long daydiff = DateAndTime.DateDiff(DateInterval.Day, dtFrom, dtTo, Microsoft.VisualBasic.FirstDayOfWeek.Sunday, FirstWeekOfYear.Jan1);
                                 // Only the second row is compared. "lastvscslno" carries that
                                 // visit's serial when it fell exactly one day before the current
                                 // visit, and is empty otherwise.
                                 if (i == 1 && visitslno == "")
                                 {
-                                    if (difff == 1)
+                                    if (daydiff == 1)
                                     {
                                         diclist.Add("lastvscslno", dt_bill.Rows[i]["VSC_SLNO"].ToString());
                                     }
@@ -325,14 +325,14 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                     #region To check Completion Status and machine
 
                     DataTable dt_Vis = new DataTable();
-                    DataTable dt_Machwn = new DataTable();
+                    DataTable dt_DocCodes = new DataTable();
                     DataTable dt_Mach = new DataTable();
                     dt_Vis = obj_opbill.GetdoctorList(dt_bill.Rows[0]["VSC_SLNO"].ToString());
                     if (dt_Vis.Rows.Count > 0)
                     {
                         // Only distinct doctor codes are kept, and the lock below uses just the
                         // first one.
-                        dt_Machwn = new DataView(dt_Vis).ToTable(true, "do_code");
+                        dt_DocCodes = new DataView(dt_Vis).ToTable(true, "do_code");
 
                         OPBillDto objOPBill = new OPBillDto();
                         objOPBill.opc_visitcompletion = "N";
@@ -343,7 +343,7 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                         objOPBill.opn_oraSERIAL = "";
                         // The doctor code is passed already wrapped in single quotes. The BLL call
                         // receives it in that quoted form, here and in the read-back below.
-                        objOPBill.DO_CODE = "'" + dt_Machwn.Rows[0]["do_code"].ToString() + "'";
+                        objOPBill.DO_CODE = "'" + dt_DocCodes.Rows[0]["do_code"].ToString() + "'";
                         objOPBill.VSC_SLNOUNIQ = dt_bill.Rows[0]["VSC_SLNO"].ToString();
                         objOPBill.Cur_Machine = GenFunc.GetClientIPAddress();
                         objOPBill.Vsc_Websessionid = HttpContext.Current.Session.SessionID;
@@ -352,7 +352,7 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                         // row is read only after it, so the order of these two calls matters.
                         obj_opbill.UpdateVisitCompletion(objarr, "C");
 
-                        dt_Mach = obj_opbill.GetVisitCompletion("'" + dt_Machwn.Rows[0]["do_code"].ToString() + "'", dt_bill.Rows[0]["VSC_SLNO"].ToString());
+                        dt_Mach = obj_opbill.GetVisitCompletion("'" + dt_DocCodes.Rows[0]["do_code"].ToString() + "'", dt_bill.Rows[0]["VSC_SLNO"].ToString());
                         // The visit counts as held by someone else only when the stored machine is
                         // non-blank and either the machine or the web session differs from this
                         // request. A matching machine and session never blocks the same user.
@@ -387,7 +387,7 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                             // read from row 0.
                             objOPBillUpd.opn_orasid = dt_sess.Rows[0]["SID"].ToString();
                             objOPBillUpd.opn_oraSERIAL = dt_sess.Rows[0]["SERIAL"].ToString();
-                            objOPBillUpd.DO_CODE = "'" + dt_Machwn.Rows[0]["do_code"].ToString() + "'";
+                            objOPBillUpd.DO_CODE = "'" + dt_DocCodes.Rows[0]["do_code"].ToString() + "'";
                             objOPBillUpd.VSC_SLNOUNIQ = dt_bill.Rows[0]["VSC_SLNO"].ToString();
                             objOPBillUpd.Vsc_Websessionid = HttpContext.Current.Session.SessionID;
                             objClosearr.Add(objOPBillUpd);
@@ -395,7 +395,7 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                         }
                         // Pending approvals are loaded for the first doctor code only and for the
                         // current visit.
-                        dt1 = obj_opbill.FillApprvlpenddetails(pd, dt_Machwn.Rows[0]["do_code"].ToString(), dt_bill.Rows[0]["VSC_SLNO"].ToString());
+                        dt1 = obj_opbill.FillApprvlpenddetails(pd, dt_DocCodes.Rows[0]["do_code"].ToString(), dt_bill.Rows[0]["VSC_SLNO"].ToString());
                         sb_PendApproval.AppendLine("<div id='Closedivaprvl' style='cursor:pointer; float:right; color:black'><img src='../img/closeBtn.gif' alt='Close' /></div>  <table id='grdapprvlpend' border='0' cellspacing='0' cellpadding='4' class='CommonTable dataTable'  style = 'margin-left: 0px; width:100%;'><thead>");
                         sb_PendApproval.AppendLine("<tr role='row'> <th class='TAL W2'>Sl#</th><th class='TAL'>Date</th><th class='TAL'>Doctor</th><th class='TAL'>Procedure</th><th class='TAL'>Status</th>");
                         sb_PendApproval.AppendLine("</tr></thead><tbody> ");
@@ -465,13 +465,13 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                                     {
                                         GenFunc.ConvertToDate(Convert.ToString(dt_bill.Rows[i]["VSD_DATE"]), ref dtFrom, "dd/MM/yyyy");
                                         GenFunc.ConvertToDate(Convert.ToString(dt_bill.Rows[i - 1]["VSD_DATE"]), ref dtTo, "dd/MM/yyyy");
-                                        long difff = DateAndTime.DateDiff(DateInterval.Day, dtFrom, dtTo, Microsoft.VisualBasic.FirstDayOfWeek.Sunday, FirstWeekOfYear.Jan1);
+                                        long daydiff = DateAndTime.DateDiff(DateInterval.Day, dtFrom, dtTo, Microsoft.VisualBasic.FirstDayOfWeek.Sunday, FirstWeekOfYear.Jan1);
                                         // As on the latest-visit path, a gap of exactly one day
                                         // between row 1 and row 0 sends row 1's serial. For
                                         // example, 10/05 after 11/05 gives 1.
                                         if (i == 1)
                                         {
-                                            if (difff == 1)
+                                            if (daydiff == 1)
                                             {
                                                 diclist.Add("lastvscslno", dt_bill.Rows[i]["VSC_SLNO"].ToString());
                                             }
@@ -546,12 +546,12 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                     diclist.Add("mlc", dt_visdisc.Rows[0]["ptc_mlc"].ToString());
                     if (dt_visdisc.Rows[0]["INS_SLNO"].ToString() != "")
                     {
-                        DataTable dtbacno = obj_opbill.GetRPCoPayDeductPercg(dt_visdisc.Rows[0]["INS_SLNO"].ToString());
-                        if (dtbacno.Rows.Count > 0)
+                        DataTable dtcopay = obj_opbill.GetRPCoPayDeductPercg(dt_visdisc.Rows[0]["INS_SLNO"].ToString());
+                        if (dtcopay.Rows.Count > 0)
                         {
-                            strbacsslno = dtbacno.Rows[0]["Op_Coperbasedon"].ToString();
+                            strvisitbasedon = dtcopay.Rows[0]["Op_Coperbasedon"].ToString();
                         }
-                        diclist.Add("basedon", strbacsslno);
+                        diclist.Add("basedon", strvisitbasedon);
                     }
                     else
                     {
@@ -598,14 +598,14 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                     #endregion
                     #region To check Completion Status and machine
                     DataTable dt_Vis = new DataTable();
-                    DataTable dt_Machwn = new DataTable();
+                    DataTable dt_DocCodes = new DataTable();
                     DataTable dt_Mach = new DataTable();
                     // Same lock sequence as the latest-visit path, keyed on the selected visit:
                     // clear with "C", read back, then either report the holder or claim the visit.
                     dt_Vis = obj_opbill.GetdoctorList(dt_visdisc.Rows[0]["VSC_SLNO"].ToString());
                     if (dt_Vis.Rows.Count > 0)
                     {
-                        dt_Machwn = new DataView(dt_Vis).ToTable(true, "do_code");
+                        dt_DocCodes = new DataView(dt_Vis).ToTable(true, "do_code");
 
                         OPBillDto objOPBill = new OPBillDto();
                         objOPBill.opc_visitcompletion = "N";
@@ -614,14 +614,14 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                         objOPBill.CLOSED_US_CODE = "";
                         objOPBill.opn_orasid = "";
                         objOPBill.opn_oraSERIAL = "";
-                        objOPBill.DO_CODE = "'" + dt_Machwn.Rows[0]["do_code"].ToString() + "'";
+                        objOPBill.DO_CODE = "'" + dt_DocCodes.Rows[0]["do_code"].ToString() + "'";
                         objOPBill.VSC_SLNOUNIQ = dt_visdisc.Rows[0]["VSC_SLNO"].ToString();
                         objOPBill.Cur_Machine = GenFunc.GetClientIPAddress();
                         objOPBill.Vsc_Websessionid = HttpContext.Current.Session.SessionID;
                         objarr.Add(objOPBill);
                         obj_opbill.UpdateVisitCompletion(objarr, "C");
 
-                        dt_Mach = obj_opbill.GetVisitCompletion("'" + dt_Machwn.Rows[0]["do_code"].ToString() + "'", dt_visdisc.Rows[0]["VSC_SLNO"].ToString());
+                        dt_Mach = obj_opbill.GetVisitCompletion("'" + dt_DocCodes.Rows[0]["do_code"].ToString() + "'", dt_visdisc.Rows[0]["VSC_SLNO"].ToString());
                         // The same blocking rule applies: a non-blank stored machine whose machine
                         // or web session differs from this request.
                         if (dt_Mach.Rows.Count > 0 && (dt_Mach.Rows[0]["OPC_MACHINE"].ToString() != GenFunc.GetClientIPAddress() || dt_Mach.Rows[0]["Vsc_Websessionid"].ToString() != HttpContext.Current.Session.SessionID) && dt_Mach.Rows[0]["OPC_MACHINE"].ToString() != "")
@@ -646,7 +646,7 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                             objOPBillUpd.CLOSED_US_CODE = HttpContext.Current.Session["UserCode"].ToString();
                             objOPBillUpd.opn_orasid = dt_sess.Rows[0]["SID"].ToString();
                             objOPBillUpd.opn_oraSERIAL = dt_sess.Rows[0]["SERIAL"].ToString();
-                            objOPBillUpd.DO_CODE = "'" + dt_Machwn.Rows[0]["do_code"].ToString() + "'";
+                            objOPBillUpd.DO_CODE = "'" + dt_DocCodes.Rows[0]["do_code"].ToString() + "'";
                             objOPBillUpd.VSC_SLNOUNIQ = dt_visdisc.Rows[0]["VSC_SLNO"].ToString();
                             objOPBillUpd.Vsc_Websessionid = HttpContext.Current.Session.SessionID;
                             objClosearr.Add(objOPBillUpd);
@@ -654,7 +654,7 @@ public partial class OP_ConsolidateBill : System.Web.UI.Page, System.Web.Session
                         }
                         // Approvals are loaded for the first distinct doctor code of the selected
                         // visit.
-                        dt1 = obj_opbill.FillApprvlpenddetails(pd, dt_Machwn.Rows[0]["do_code"].ToString(), dt_visdisc.Rows[0]["VSC_SLNO"].ToString());
+                        dt1 = obj_opbill.FillApprvlpenddetails(pd, dt_DocCodes.Rows[0]["do_code"].ToString(), dt_visdisc.Rows[0]["VSC_SLNO"].ToString());
                         sb_PendApproval.AppendLine("<div id='Closedivaprvl' style='cursor:pointer; float:right; color:black'>Close</div>  <table id='grdapprvlpend' border='0' cellspacing='0' cellpadding='4' class='CommonTable dataTable'  style = 'margin-left: 0px; width:100%;'><thead>");
                         sb_PendApproval.AppendLine("<tr role='row'> <th class='TAL W2'>Sl#</th><th class='TAL'>Date</th><th class='TAL'>Doctor</th><th class='TAL'>Procedure</th><th class='TAL'>Status</th>");
                         sb_PendApproval.AppendLine("</tr></thead><tbody> ");
